@@ -13,7 +13,7 @@ namespace JALDERO.Bussiness.Sys
             entity = new t_sys_role_log();
         }
 
-        public static BWriteDataLog Instance = new BWriteDataLog();
+        public static BWriteActionLog Instance = new BWriteActionLog();
         
         public Boolean SaveLog(Guid? userID, BaseEntity _entity, string dataAction,string roleMessage)
         {
