@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 if ! command -v pg_lsclusters >/dev/null || [ -z "$(pg_lsclusters -h)" ]; then
-    apt-get update && apt-get install -y postgresql
+    apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql
 fi
 read -r version cluster status <<< "$(pg_lsclusters -h | head -n 1 | awk '{print $1, $2, $4}')"
 [ "$status" = online ] || pg_ctlcluster "$version" "$cluster" start
