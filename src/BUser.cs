@@ -143,6 +143,8 @@ namespace JALDERO.Bussiness.Sys
             if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))
             {
                 SysUser user = GetDatUserByName(username);
+                if (user == null)
+                    return;
                 user.password = password.GetMd5Hash();
                 this.entity = user;
                 this.Update();
@@ -281,6 +283,8 @@ namespace JALDERO.Bussiness.Sys
                         default:
                             break;
                     }
+                    if (sb.ToString().EndsWith(" OR "))
+                        sb.Length -= " OR ".Length;
                 }
                 return sb.ToString();
             }

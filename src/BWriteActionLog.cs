@@ -17,7 +17,7 @@ namespace JALDERO.Bussiness.Sys
         
         public Boolean SaveLog(Guid? userID, BaseEntity _entity, string dataAction,string roleMessage)
         {
-            var newEntity = entity as t_sys_role_log;
+            var newEntity = new t_sys_role_log();
             newEntity.action = dataAction;
             newEntity.id = System.Guid.NewGuid();
             newEntity.add_user = userID == null ? System.Guid.Empty : userID.Value;

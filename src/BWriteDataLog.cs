@@ -17,7 +17,7 @@ namespace JALDERO.Bussiness.Sys
 
         public Boolean SaveLog(Guid? userID, BaseEntity _entity, string dataAction)
         {
-            var newEntity = entity as t_sys_data_log;
+            var newEntity = new t_sys_data_log();
             newEntity.action = dataAction;
             newEntity.id = System.Guid.NewGuid();
             newEntity.add_user = userID == null ? System.Guid.Empty : userID.Value;
@@ -29,7 +29,7 @@ namespace JALDERO.Bussiness.Sys
 
         public Boolean SaveLog(Guid? userID, string strtable, string SqlCommand, string dataAction)
         {
-            var newEntity = entity as t_sys_data_log;
+            var newEntity = new t_sys_data_log();
             newEntity.action = dataAction;
             newEntity.id = System.Guid.NewGuid();
             newEntity.add_user = userID == null ? System.Guid.Empty : userID.Value;

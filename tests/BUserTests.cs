@@ -124,6 +124,10 @@ namespace JALDERO.Bussiness.Sys.Tests
             bUser.ChangePassword(user.username, "new");
             Assert.NotNull(bUser.GetDatUserByLoginNameAndPwd(user.username, "new"));
             Assert.Null(bUser.GetDatUserByLoginNameAndPwd(user.username, "old"));
+
+            string absent = NewName();
+            bUser.ChangePassword(absent, "new");
+            Assert.False(bUser.IsExist(absent));
         }
 
         [Fact]
@@ -169,6 +173,16 @@ namespace JALDERO.Bussiness.Sys.Tests
 
             Assert.Equal(2, bUser.GetUserFunction(user.id, functionId).Count);
             Assert.Equal(new[] { "a=1", "b=2" }, bUser.GetUserFunctionDataRightCondition(user.id, functionId, NewName()).Split(" OR ").OrderBy(c => c));
+
+            // 不加条件的规则(本部门向下一级)也不留下OR
+            string entityName = NewName();
+            bUser.Insert(new t_set_entity { id = Guid.NewGuid(), entity_name = entityName, user_field = "owner" });
+            var role = AddRole(user);
+            functionId = Guid.NewGuid();
+            Grant(role, functionId, "6", "a=1");
+            Grant(role, functionId, "3", null);
+            Grant(role, functionId, "6", "b=2");
+            Assert.Equal(new[] { "(a=1)", "(b=2)" }, bUser.GetUserFunctionDataRightCondition(user.id, functionId, entityName).Split(" OR ").OrderBy(c => c));
         }
 
         /// <summary>
