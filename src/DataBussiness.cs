@@ -14,8 +14,7 @@ namespace JALDERO.Bussiness.Sys
 
         public DataBussiness CreateInstance()
         {
-            var entity = new DataBussiness();
-            return entity;
+            return new DataBussiness();
         }
 
         private string ParseJsonToConditionString(string json)
